@@ -71,6 +71,7 @@ namespace Sage.Data.Pervasive
 			}
 			_data=new DataSet();
 			_data.ReadXml(dbName, XmlReadMode.ReadSchema);
+			_data.AcceptChanges();
 			_dbName=dbName;
 			_options=options;
 		}
