@@ -273,7 +273,7 @@ namespace Sage.Data.Pervasive
 
                 _insertCommand.Parameters.Add(new tsDbDataParameter(_parentContainer, fieldName, fieldType, 0, field2, ParameterDirection.Input, DataRowVersion.Proposed));
 
-                _updateCommand.Parameters.Add(new tsDbDataParameter(_parentContainer, fieldName, fieldType, 0, field2, ParameterDirection.Input, DataRowVersion.Proposed));
+                _updateCommand.Parameters.Add(new tsDbDataParameter(_parentContainer, fieldName, fieldType, 0, field2, ParameterDirection.Input, DataRowVersion.Current));
                 _updateCommand.Parameters.Add(new tsDbDataParameter(_parentContainer, oldNewFieldName, fieldType, 0, field2, ParameterDirection.Input, DataRowVersion.Original));
 
                 _deleteCommand.Parameters.Add(new tsDbDataParameter(_parentContainer, oldNewFieldName, fieldType, 0, field2, ParameterDirection.Input, DataRowVersion.Original));
@@ -332,7 +332,7 @@ namespace Sage.Data.Pervasive
                 string name = (string)parameterName["ParameterName"];
                 string type = (string)parameterName["DataType"];
                 string columnName = name.Replace("@", "");
-                DataRowVersion rowVersion = DataRowVersion.Proposed;
+                DataRowVersion rowVersion = DataRowVersion.Current;
 
                 if (columnName.Length > "Original_".Length &&
                     columnName.Substring(0, "Original_".Length) == "Original_")
