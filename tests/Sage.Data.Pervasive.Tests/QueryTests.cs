@@ -31,6 +31,10 @@ namespace Sage.Data.Pervasive.Tests
 			Assert.True(reader.Read());
 			Assert.Equal("Carter Supplies", reader.GetString(0));
 			Assert.False(reader.Read());
+
+			reader=Sample.Command(join.Connection, CommandType.Text,
+				"SELECT * FROM CUS_DATA_CUSTOMERS, ORD_DATA_ORDERS WHERE ORD_DATA_ORDERS.CUSTOMER_ID = CUS_DATA_CUSTOMERS.ID").ExecuteReader();
+			Assert.Equal(new object[] { 7, "CUS_DATA_CUSTOMERS.NAME", "ORD_DATA_ORDERS.AMOUNT" }, new object[] { reader.FieldCount, reader.GetName(1), reader.GetName(6) });
 		}
 
 		[Fact]

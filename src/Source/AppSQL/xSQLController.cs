@@ -1,6 +1,7 @@
 using System;
 using System.CodeDom.Compiler;
 using System.Collections;
+using System.Collections.Specialized;
 using System.Data;
 using System.Globalization;
 using System.Reflection;
@@ -390,24 +391,25 @@ namespace Sage.Data.Pervasive
 					break;
 				case "SELECT":
 					code.AppendFormat("DataTable result=new DataTable(\"{0}\");\n", string.Join(",", _tables));
-					ArrayList values=new ArrayList();
-					for( int i=0; i<_tables.Length && sp.SelectFields[0]=="*"; i++ )
+					// "*" is every column of the tables, each named table.column when there are several
+					StringCollection columns=sp.SelectFields;
+					if( columns[0]=="*" )
 					{
-						foreach( ITSFieldInfo field in _fields[i] )
+						columns=new StringCollection();
+						for( int i=0; i<_tables.Length; i++ )
 						{
-							string name=(_tables.Length>1) ? _tables[i]+"."+field.Name : field.Name;
-							code.AppendFormat("result.Columns.Add(\"{0}\", typeof({1}));\n", name, field.DataType.FullName);
-							values.Add(String.Format("r{0}[\"{1}\"]", i, field.Name));
+							foreach( ITSFieldInfo field in _fields[i] )
+							{
+								columns.Add((_tables.Length>1) ? _tables[i]+"."+field.Name : field.Name);
+							}
 						}
 					}
-					foreach( string selectField in sp.SelectFields )
+					ArrayList values=new ArrayList();
+					foreach( string selectField in columns )
 					{
-						if( selectField!="*" )
-						{
-							string type;
-							values.Add(Column(selectField, out type));
-							code.AppendFormat("result.Columns.Add(\"{0}\", typeof({1}));\n", selectField, type);
-						}
+						string type;
+						values.Add(Column(selectField, out type));
+						code.AppendFormat("result.Columns.Add(\"{0}\", typeof({1}));\n", selectField, type);
 					}
 					row.AppendFormat("result.Rows.Add(new object[] {{ {0} }});\n", string.Join(", ", (string[])values.ToArray(typeof(string))));
 					break;
