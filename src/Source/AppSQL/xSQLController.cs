@@ -379,9 +379,9 @@ namespace Sage.Data.Pervasive
 			StringBuilder row=new StringBuilder();
 			for( int i=0; i<sp.Columns.Count; i++ )
 			{
-				string type;
+				string type, valueType;
 				string column=Column(sp.Columns[i], out type);
-				row.AppendFormat("{0}=xSQLController.ConvertValue({1}, typeof({2}));\n", column, Operand(sp, sp.Values[i], out type), type);
+				row.AppendFormat("{0}=xSQLController.ConvertValue({1}, typeof({2}));\n", column, Operand(sp, sp.Values[i], out valueType), type);
 			}
 
 			switch( sp.Statement )
