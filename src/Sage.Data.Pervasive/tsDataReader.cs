@@ -538,8 +538,8 @@ namespace Sage.Data.Pervasive {
             int indexOfDot=columnName.IndexOf(".");
             if (indexOfDot>0) {
                int indexOfTable=columnName.IndexOf(string.Format("{0}.",tablename));
-               if (indexOfTable>0) {
-                  columnName=columnName.Substring(indexOfTable);
+               if (indexOfTable>=0) {
+                  columnName=columnName.Substring(indexOfTable+tablename.Length+1);
                } else {
                   found=false;
                }

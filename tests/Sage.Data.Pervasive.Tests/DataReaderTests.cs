@@ -50,5 +50,15 @@ namespace Sage.Data.Pervasive.Tests
 			Assert.Equal(new object[] { "H", "On hold" }, new object[] { list.Rows[1]["Abbreviation"], list.Rows[1]["Description"] });
 			Assert.Equal(3, list.Rows.Count);
 		}
+
+		[Fact]
+		public void SchemaTableOfSeveralTablesTakesEachColumnsDetailsFromItsOwnTable()
+		{
+			DataTable schema=Sample.Command(Sample.Open(), CommandType.Text,
+				"SELECT NAME, AMOUNT FROM CUS_DATA_CUSTOMERS, ORD_DATA_ORDERS WHERE ID = CUSTOMER_ID").ExecuteReader().GetSchemaTable();
+			DataRow name=schema.Rows[0], amount=schema.Rows[1];
+			Assert.Equal(new object[] { "CUS_DATA_CUSTOMERS.NAME", 30, true }, new object[] { name["ColumnName"], name["ColumnSize"], name["Required"] });
+			Assert.Equal(new object[] { "ORD_DATA_ORDERS.AMOUNT", 8, 2 }, new object[] { amount["ColumnName"], amount["ColumnSize"], amount["NumericDecimalPlaces"] });
+		}
 	}
 }

@@ -379,8 +379,8 @@ namespace Sage.Data.Pervasive
 			StringBuilder row=new StringBuilder();
 			for( int i=0; i<sp.Columns.Count; i++ )
 			{
-				string type, valueType;
-				string column=Column(sp.Columns[i], out type);
+				string type, valueType, name;
+				string column=Column(sp.Columns[i], out type, out name);
 				row.AppendFormat("{0}=xSQLController.ConvertValue({1}, typeof({2}));\n", column, Operand(sp, sp.Values[i], out valueType), type);
 			}
 
@@ -407,9 +407,9 @@ namespace Sage.Data.Pervasive
 					ArrayList values=new ArrayList();
 					foreach( string selectField in columns )
 					{
-						string type;
-						values.Add(Column(selectField, out type));
-						code.AppendFormat("result.Columns.Add(\"{0}\", typeof({1}));\n", selectField, type);
+						string type, name;
+						values.Add(Column(selectField, out type, out name));
+						code.AppendFormat("result.Columns.Add(\"{0}\", typeof({1}));\n", (_tables.Length>1) ? name : selectField, type);
 					}
 					row.AppendFormat("result.Rows.Add(new object[] {{ {0} }});\n", string.Join(", ", (string[])values.ToArray(typeof(string))));
 					break;
@@ -486,16 +486,18 @@ namespace Sage.Data.Pervasive
 			}
 			if( IsIdentifier(value) )
 			{
-				return Column(value, out type);
+				string name;
+				return Column(value, out type, out name);
 			}
 			type="System.Decimal";
 			return value+"m";
 		}
 
 		/// <summary>
-		/// The C# for a column (column or table.column) of the procedure's tables, and its type.
+		/// The C# for a column (column or table.column) of the procedure's tables, its type, and its name
+		/// as table.column.
 		/// </summary>
-		private string Column( string reference, out string type )
+		private string Column( string reference, out string type, out string name )
 		{
 			int dot=reference.LastIndexOf('.');
 			string tableName=(dot<0) ? null : reference.Substring(0, dot);
@@ -511,6 +513,7 @@ namespace Sage.Data.Pervasive
 					if( string.Compare(field.Name, columnName, true)==0 )
 					{
 						type=field.DataType.FullName;
+						name=_tables[i]+"."+field.Name;
 						return String.Format("r{0}[\"{1}\"]", i, field.Name);
 					}
 				}
