@@ -273,7 +273,7 @@ namespace Sage.Data.Pervasive {
 
       public bool IsDBNull (int i)
       {
-         return false;
+         return GetValue(i)==DBNull.Value;
       }
 
       public long GetBytes (int i, long fieldOffset, byte[] buffer,
@@ -545,7 +545,7 @@ namespace Sage.Data.Pervasive {
                }
             }
 
-            if (found) {
+            if (found && ht.ContainsKey(columnName)) {
                //now get the type, width, length of the column
                dr["ColumnSize"]=((DataRow)ht[columnName])["BYTES"];
                dr["IsKeyColumn"]=((DataRow)ht[columnName])["PRIMARY_KEY_FIELD"];

@@ -24,7 +24,14 @@ namespace Sage.Data.Pervasive.Tests
 			Assert.Equal(typeof(decimal), reader.GetFieldType(2));
 			Assert.Equal("STATUS", reader.GetName(3));
 			Assert.Equal('A', reader.GetChar(3));
+			Assert.False(reader.IsDBNull(1));
 			Assert.False(reader.Read());
+
+			tsDbConnection connection=Sample.Open();
+			connection.DataBridge.GetTable("CUS_DATA_CUSTOMERS").Rows[1]["NAME"]=DBNull.Value;
+			reader=Sample.Command(connection, CommandType.Text, "SELECT NAME FROM CUS_DATA_CUSTOMERS WHERE ID = 2").ExecuteReader();
+			Assert.True(reader.Read());
+			Assert.True(reader.IsDBNull(0));
 		}
 
 		[Fact]
@@ -49,6 +56,10 @@ namespace Sage.Data.Pervasive.Tests
 			DataTable list=((DataSet)status["ListData"]).Tables[0];
 			Assert.Equal(new object[] { "H", "On hold" }, new object[] { list.Rows[1]["Abbreviation"], list.Rows[1]["Description"] });
 			Assert.Equal(3, list.Rows.Count);
+
+			// a column the dictionary does not hold as written gets no details, the others still do
+			schema=Sample.Command(Sample.Open(), CommandType.Text, "SELECT ID, name FROM CUS_DATA_CUSTOMERS").ExecuteReader().GetSchemaTable();
+			Assert.Equal(4, schema.Rows[0]["ColumnSize"]);
 		}
 
 		[Fact]
