@@ -64,6 +64,8 @@ namespace Sage.Data.Pervasive.Tests
 			builder.DataAdapter=adapter;
 			tsDbDataParameter id=adapter.SelectCommand.Parameters["@ID"];
 			Assert.Equal(new object[] { typeof(int), "ID" }, new object[] { id.CoreType, id.SourceColumn });
+			builder.RefreshSchema();
+			Assert.Single(adapter.SelectCommand.Parameters);
 		}
 
 		[Fact]

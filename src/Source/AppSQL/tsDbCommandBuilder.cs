@@ -341,6 +341,11 @@ namespace Sage.Data.Pervasive
                     rowVersion = DataRowVersion.Original;
                 }
 
+                if (((IDataParameterCollection)command.Parameters).Contains(name))
+                {
+                    continue;
+                }
+
                 command.Parameters.Add(new tsDbDataParameter(name, Type.GetType(type), 0, columnName, ParameterDirection.Input, rowVersion));
             }
         }
