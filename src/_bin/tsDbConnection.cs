@@ -76,7 +76,7 @@ namespace Sage.Data.Pervasive
 			string[] values = _connectionString.Split(';');
 			foreach( string elem in values )
 			{
-				string[] val = elem.Split('=');
+				string[] val = elem.Split(new char[] {'='}, 2);
 				string valueName=val[0].Trim().ToLower();
 				string valueValue=string.Empty;
 				if( val.Length>1 )

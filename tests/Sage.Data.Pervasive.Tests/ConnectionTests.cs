@@ -23,6 +23,9 @@ namespace Sage.Data.Pervasive.Tests
 
 			connection.Close();
 			Assert.Equal(ConnectionState.Closed, connection.State);
+
+			connection.ConnectionString="dbq=a=b.xml;pwd=p=q";
+			Assert.Equal("a=b.xml", connection.Database);
 		}
 
 		[Fact]
