@@ -278,6 +278,8 @@ namespace Sage.Data.Pervasive
 		{
 			tsDbDataParameter parameter = new tsDbDataParameter();
 			parameter.ParameterName=ParameterName;
+			parameter.CoreType=_coreType;
+			parameter.Direction=Direction;
 			parameter.Precision=Precision;
 			parameter.Scale=Scale;
 			parameter.Size=Size;

@@ -32,6 +32,10 @@ namespace Sage.Data.Pervasive.Tests
 			command.Parameters.Add(new tsDbDataParameter("@balance", 1.5m));
 			Assert.Equal(DbType.Int32, command.Parameters["@id"].DbType);
 			Assert.Equal(DbType.Decimal, command.Parameters["@balance"].DbType);
+			tsDbDataParameter total=new tsDbDataParameter("@total", typeof(long), 0, "TOTAL", ParameterDirection.Output, DataRowVersion.Current);
+			total.Value=5;
+			tsDbDataParameter clone=(tsDbDataParameter)total.Clone();
+			Assert.Equal(new object[] { ParameterDirection.Output, DbType.Int64 }, new object[] { clone.Direction, clone.DbType });
 			Assert.Contains("Did you forget the @?", Assert.Throws<tsDbDataParameterException>(() => command.Parameters["id"]).Message);
 			Assert.Contains("Unsupported type: TimeSpan", Assert.Throws<tsDbDataParameterException>(() => new tsDbDataParameter("@t", TimeSpan.Zero).DbType).Message);
 		}
