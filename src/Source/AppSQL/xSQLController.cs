@@ -80,6 +80,7 @@ namespace Sage.Data.Pervasive
 			Expect("CREATE");
 			Expect("PROCEDURE");
 			sp.Name=Identifier("a procedure name");
+			sp.Name=sp.Name.Substring(sp.Name.LastIndexOf('.')+1);
 			Expect("(");
 			if( _token!=")" )
 			{
