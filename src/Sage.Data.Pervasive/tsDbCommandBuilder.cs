@@ -172,7 +172,7 @@ namespace Sage.Data.Pervasive
 
         protected string GenerateStoredProcedureText(tsDbCommand command)
         {
-            string query = "Create Procedure sp332(";
+            string query = "Create Procedure sp(";
 
             bool first = true;
             foreach (tsDbDataParameter parameter in command.Parameters)
@@ -256,51 +256,51 @@ namespace Sage.Data.Pervasive
             _deleteCommand.CommandType = CommandType.Text;
 
 
-            string insertOne = string.Format("insert into {0} (", sp.TableNames[0]);
-            string updateOne = string.Format("update {0} SET ", sp.TableNames[0]);
-            string deleteOne = string.Format("delete from {0} ", sp.TableNames[0]);
+            string insertColumns = string.Format("insert into {0} (", sp.TableNames[0]);
+            string updateSet = string.Format("update {0} SET ", sp.TableNames[0]);
+            string deleteFrom = string.Format("delete from {0} ", sp.TableNames[0]);
 
-            string insertTwo = " VALUES(";
+            string insertValues = " VALUES(";
             string whereClause = " WHERE ";
 
             bool first = true;
             foreach (string field in SelectFields)
             {
-                string field2 = field.Trim();
-                Type fieldType = GetFieldType(field2, fieldDefinitions);
-                string fieldName = "@" + field2;
-                string oldNewFieldName = "@Original_" + field2;
+                string column = field.Trim();
+                Type fieldType = GetFieldType(column, fieldDefinitions);
+                string fieldName = "@" + column;
+                string originalFieldName = "@Original_" + column;
 
-                _insertCommand.Parameters.Add(new tsDbDataParameter(_parentContainer, fieldName, fieldType, 0, field2, ParameterDirection.Input, DataRowVersion.Proposed));
+                _insertCommand.Parameters.Add(new tsDbDataParameter(_parentContainer, fieldName, fieldType, 0, column, ParameterDirection.Input, DataRowVersion.Proposed));
 
-                _updateCommand.Parameters.Add(new tsDbDataParameter(_parentContainer, fieldName, fieldType, 0, field2, ParameterDirection.Input, DataRowVersion.Current));
-                _updateCommand.Parameters.Add(new tsDbDataParameter(_parentContainer, oldNewFieldName, fieldType, 0, field2, ParameterDirection.Input, DataRowVersion.Original));
+                _updateCommand.Parameters.Add(new tsDbDataParameter(_parentContainer, fieldName, fieldType, 0, column, ParameterDirection.Input, DataRowVersion.Current));
+                _updateCommand.Parameters.Add(new tsDbDataParameter(_parentContainer, originalFieldName, fieldType, 0, column, ParameterDirection.Input, DataRowVersion.Original));
 
-                _deleteCommand.Parameters.Add(new tsDbDataParameter(_parentContainer, oldNewFieldName, fieldType, 0, field2, ParameterDirection.Input, DataRowVersion.Original));
+                _deleteCommand.Parameters.Add(new tsDbDataParameter(_parentContainer, originalFieldName, fieldType, 0, column, ParameterDirection.Input, DataRowVersion.Original));
 
                 if (first)
                 {
-                    insertOne += string.Format(" {0}", field2);
-                    updateOne += string.Format(" {0}={1}", field2, fieldName);
-                    insertTwo += string.Format(" {0}", fieldName);
-                    whereClause += string.Format(" {0}={1}", field2, oldNewFieldName);
+                    insertColumns += string.Format(" {0}", column);
+                    updateSet += string.Format(" {0}={1}", column, fieldName);
+                    insertValues += string.Format(" {0}", fieldName);
+                    whereClause += string.Format(" {0}={1}", column, originalFieldName);
                 }
                 else
                 {
-                    insertOne += string.Format(", {0}", field2);
-                    updateOne += string.Format(", {0}={1}", field2, fieldName);
-                    insertTwo += string.Format(", {0}", fieldName);
-                    whereClause += string.Format(" and {0}={1}", field2, oldNewFieldName);
+                    insertColumns += string.Format(", {0}", column);
+                    updateSet += string.Format(", {0}={1}", column, fieldName);
+                    insertValues += string.Format(", {0}", fieldName);
+                    whereClause += string.Format(" and {0}={1}", column, originalFieldName);
                 }
 
                 first = false;
             }
 
-            _insertCommand.CommandText = string.Format("{0}) {1})", insertOne, insertTwo);
+            _insertCommand.CommandText = string.Format("{0}) {1})", insertColumns, insertValues);
 
-            _updateCommand.CommandText = string.Format("{0} {1}", updateOne, whereClause);
+            _updateCommand.CommandText = string.Format("{0} {1}", updateSet, whereClause);
 
-            _deleteCommand.CommandText = string.Format("{0} {1}", deleteOne, whereClause);
+            _deleteCommand.CommandText = string.Format("{0} {1}", deleteFrom, whereClause);
         }
 
         private void AddParameters(tsDbCommand command)
@@ -327,10 +327,10 @@ namespace Sage.Data.Pervasive
             int recordsAffected = 0;
             DataSet storedProcInfoDataSet = (DataSet)spProcess.Execute(out recordsAffected);
 
-            foreach (DataRow parameterName in storedProcInfoDataSet.Tables[0].Rows)
+            foreach (DataRow parameterRow in storedProcInfoDataSet.Tables[0].Rows)
             {
-                string name = (string)parameterName["ParameterName"];
-                string type = (string)parameterName["DataType"];
+                string name = (string)parameterRow["ParameterName"];
+                string type = (string)parameterRow["DataType"];
                 string columnName = name.Replace("@", "");
                 DataRowVersion rowVersion = DataRowVersion.Current;
 
