@@ -185,25 +185,25 @@ namespace Sage.Data.Pervasive {
 
          this._schemaTable.Columns.Add("ListData",typeof(DataSet));
    
-         foreach (DataColumn columnName in this._results.Tables[0].Columns) {
-            DbType dbtype=tsDbDataParameter.ToDbType(columnName.DataType.FullName);
+         foreach (DataColumn column in this._results.Tables[0].Columns) {
+            DbType dbtype=tsDbDataParameter.ToDbType(column.DataType.FullName);
 
             this._schemaTable.Rows.Add(new object[]{
-               columnName.ColumnName,
-               columnName.Ordinal,
-               columnName.MaxLength,
+               column.ColumnName,
+               column.Ordinal,
+               column.MaxLength,
                -1,
                -1,
-               columnName.DataType,
+               column.DataType,
                dbtype,
                false,
-               columnName.AllowDBNull,
-               columnName.ReadOnly,
+               column.AllowDBNull,
+               column.ReadOnly,
                false,
-               columnName.Unique,
+               column.Unique,
                false,
                false,null,null,null,
-               columnName.Caption
+               column.Caption
             });
          }
 
@@ -304,7 +304,7 @@ namespace Sage.Data.Pervasive {
          if (this._results==null) throw new tsDataReaderException("empty result set.");
          if (i>=0 && i<this._results.Tables[0].Columns.Count)
          {
-            return (Type) this._results.Tables[0].Columns[i].DataType;
+            return this._results.Tables[0].Columns[i].DataType;
          }
          else
          {
@@ -633,7 +633,7 @@ namespace Sage.Data.Pervasive {
          DataTable dt=(DataTable) _metaDataTables[metaKey];
          if (dt==null) {
             tsDbCommand dc=this._connection.CreateCommand();
-            dc.CommandText=string.Format(query);
+            dc.CommandText=query;
             dc.CommandType=System.Data.CommandType.Text;
 
             int recordsAffected=0;
@@ -651,7 +651,7 @@ namespace Sage.Data.Pervasive {
          DataTable fileTable=(DataTable) _metaDataTables[metaKey];
          if (fileTable==null) {
             tsDbCommand dc=this._connection.CreateCommand();
-            dc.CommandText=string.Format("select * from DATA_DCT_FILE_DEFS");
+            dc.CommandText="select * from DATA_DCT_FILE_DEFS";
             dc.CommandType=System.Data.CommandType.Text;
 
             int recordsAffected=0;
@@ -663,10 +663,10 @@ namespace Sage.Data.Pervasive {
          //strip out db name and table type
          string tableFileName=tablename.Substring(0,3);
 
-         int dotIndex=tablename.IndexOf("_");
-         int dotIndex2=tablename.IndexOf("_",dotIndex+1);
+         int underscoreIndex=tablename.IndexOf("_");
+         int secondUnderscoreIndex=tablename.IndexOf("_",underscoreIndex+1);
 
-         string databaseName=tablename.Substring(dotIndex+1,dotIndex2-(dotIndex+1));
+         string databaseName=tablename.Substring(underscoreIndex+1,secondUnderscoreIndex-(underscoreIndex+1));
 
          tableFileName=string.Format("{0}.{1}",databaseName,tableFileName).ToUpper();
 
