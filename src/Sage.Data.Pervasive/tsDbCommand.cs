@@ -394,10 +394,9 @@ namespace Sage.Data.Pervasive
 			set
 			{ 
 
-				IDbConnection localConnection=(IDbConnection)value;
-				if( localConnection is tsDbConnection )
+				if( value is tsDbConnection )
 				{
-					_connection=localConnection as tsDbConnection;
+					_connection=value as tsDbConnection;
 					return;
 				}
 
@@ -437,7 +436,7 @@ namespace Sage.Data.Pervasive
 
 		IDataParameterCollection IDbCommand.Parameters
 		{
-			get { return (IDataParameterCollection)_dataParameterCollection;}
+			get { return _dataParameterCollection;}
 		}
 
 		IDbTransaction IDbCommand.Transaction
@@ -461,24 +460,24 @@ namespace Sage.Data.Pervasive
 			xsql.Initialize( _connection.DataBridge );
 
 			ArrayList SPs = xsql.Parse( query );
-			foreach( StoredProcedure retVal in SPs )
+			foreach( StoredProcedure sp in SPs )
 			{
-				if( !retVal.Valid )
+				if( !sp.Valid )
 				{
 					// has error
-					throw new tsDbCommandException(retVal.Errors);
+					throw new tsDbCommandException(sp.Errors);
 				}
 			}
 			Random rand = new Random( DateTime.Now.Millisecond );
 
 			// we should have a good Stored Procedure, code it.
 			xsql.GenerateCode( SPs );
-			foreach( StoredProcedure retVal in SPs )
+			foreach( StoredProcedure sp in SPs )
 			{
-				if( !retVal.Valid )
+				if( !sp.Valid )
 				{
 					// has error
-					throw new tsDbCommandException(retVal.Errors);
+					throw new tsDbCommandException(sp.Errors);
 				}
 			}
 			string codeClassName="sp"+(rand.Next(100000000));
