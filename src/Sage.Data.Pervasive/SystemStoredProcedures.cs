@@ -68,8 +68,7 @@ namespace Sage.Data.Pervasive
                 }
             }
 
-            SystemStoredProcedures system = new SystemStoredProcedures();
-            MethodInfo[] systemMethods = system.GetType().GetMethods();
+            MethodInfo[] systemMethods = typeof(SystemStoredProcedures).GetMethods();
             foreach (MethodInfo method in systemMethods)
             {
                 if (method.IsStatic && method.IsPublic)
@@ -111,8 +110,7 @@ namespace Sage.Data.Pervasive
             //
             if (procMethod == null)
             {
-                SystemStoredProcedures system = new SystemStoredProcedures();
-                procMethod = system.GetType().GetMethod(GetProcedureName(__paramStoredProcedureName));
+                procMethod = typeof(SystemStoredProcedures).GetMethod(GetProcedureName(__paramStoredProcedureName));
             }
 
             if (procMethod != null)
@@ -142,20 +140,20 @@ namespace Sage.Data.Pervasive
             }
 
             ITSFieldInfo[] fis = dbConnection.DataBridge.GetFields(__paramTableName);
-            DataTable fieldDefType = new DataTable();
-            fieldDefType.Columns.Add("Name");
-            fieldDefType.Columns.Add("Description");
-            fieldDefType.Columns.Add("DataType");
-            fieldDefType.Columns.Add("FieldNumber");
+            DataTable fieldDefinitions = new DataTable();
+            fieldDefinitions.Columns.Add("Name");
+            fieldDefinitions.Columns.Add("Description");
+            fieldDefinitions.Columns.Add("DataType");
+            fieldDefinitions.Columns.Add("FieldNumber");
 
             foreach (ITSFieldInfo fieldInfo in fis)
             {
-                fieldDefType.Rows.Add(new object[] { fieldInfo.Name, fieldInfo.Description, fieldInfo.DataType.FullName, fieldInfo.FieldNumber.ToString() });
+                fieldDefinitions.Rows.Add(new object[] { fieldInfo.Name, fieldInfo.Description, fieldInfo.DataType.FullName, fieldInfo.FieldNumber.ToString() });
             }
 
             DataSet ds = new DataSet();
-            ds.Tables.Add(fieldDefType);
-            recordsAffected = fieldDefType.Rows.Count;
+            ds.Tables.Add(fieldDefinitions);
+            recordsAffected = fieldDefinitions.Rows.Count;
             return ds;
         }
 
@@ -212,13 +210,13 @@ namespace Sage.Data.Pervasive
         {
             object returnValue = null;
 
-            string[] dllMethodAndDataDictionaryFile = storedProcedureName.Split(';');
-            if (dllMethodAndDataDictionaryFile.Length == 3)
+            string[] dllClassAndMethod = storedProcedureName.Split(';');
+            if (dllClassAndMethod.Length == 3)
             {
-                Assembly procAssembly = Assembly.LoadFrom(dllMethodAndDataDictionaryFile[0]);
-                returnValue = procAssembly.CreateInstance(dllMethodAndDataDictionaryFile[1]);
+                Assembly procAssembly = Assembly.LoadFrom(dllClassAndMethod[0]);
+                returnValue = procAssembly.CreateInstance(dllClassAndMethod[1]);
             }
-            else if (dllMethodAndDataDictionaryFile.Length == 1)
+            else if (dllClassAndMethod.Length == 1)
             {
                 returnValue = new SystemStoredProcedures();
             }
@@ -230,16 +228,16 @@ namespace Sage.Data.Pervasive
         {
             string returnValue = "";
 
-            string[] dllMethodAndDataDictionaryFile = storedProcedureName.Split(';');
-            if (dllMethodAndDataDictionaryFile.Length == 3)
+            string[] dllClassAndMethod = storedProcedureName.Split(';');
+            if (dllClassAndMethod.Length == 3)
             {
-                returnValue = dllMethodAndDataDictionaryFile[2];
+                returnValue = dllClassAndMethod[2];
             }
-            else if (dllMethodAndDataDictionaryFile.Length == 2)
+            else if (dllClassAndMethod.Length == 2)
             {
-                returnValue = dllMethodAndDataDictionaryFile[1];
+                returnValue = dllClassAndMethod[1];
             }
-            else if (dllMethodAndDataDictionaryFile.Length == 1)
+            else if (dllClassAndMethod.Length == 1)
             {
                 returnValue = storedProcedureName;
             }
