@@ -308,12 +308,11 @@ namespace Sage.Data.Pervasive
 				{
 					type="Byte";
 				}
-				DbType dbType=(DbType)enumType.GetField(type).GetValue(enumType);
-				return dbType;
+				return (DbType)enumType.GetField(type).GetValue(enumType);
 			}
 			catch(Exception e)
 			{
-				throw new tsDbDataParameterException(String.Format("Unsupported type: {0}.  Error: {1}", type.ToString(), e.Message));
+				throw new tsDbDataParameterException(String.Format("Unsupported type: {0}.  Error: {1}", type, e.Message));
 			}
 		}
 

@@ -56,7 +56,7 @@ namespace Sage.Data.Pervasive
 
 		#endregion
 
-		#region Unknown
+		#region Protected Members
 
 		protected ArrayList List
 		{
