@@ -506,8 +506,8 @@ namespace Sage.Data.Pervasive
 			// test various cases do a stream by stream reader thingo
 			if( values.Length==4 && values[1]=="stream" )
 			{
-				Assembly ass=Assembly.LoadFrom(values[0]);
-				StreamReader sr = new StreamReader(ass.GetManifestResourceStream(values[2]));
+				Assembly assembly=Assembly.LoadFrom(values[0]);
+				StreamReader sr = new StreamReader(assembly.GetManifestResourceStream(values[2]));
 				string query = sr.ReadToEnd();
 				GenerateStoredProcedure(query);
 				_storedProcedureName=values[3];
@@ -516,8 +516,8 @@ namespace Sage.Data.Pervasive
 			if( values.Length==3 )
 			{
 				// Stored Procedure for a file
-				Assembly ass=Assembly.LoadFrom(values[0]);
-				_storedProcedureContainer=ass.CreateInstance(values[1]);
+				Assembly assembly=Assembly.LoadFrom(values[0]);
+				_storedProcedureContainer=assembly.CreateInstance(values[1]);
 				_storedProcedureName=values[2];
 				return;
 			}
